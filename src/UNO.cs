@@ -53,8 +53,8 @@ public class UNO
     public List<GameObject> getNonDroppableCardList(List<GameObject> cardsList, int RANK, Constants.CARD_COLORS COLOR)
     {
         List<GameObject> nonDroppableCards = cardsList.FindAll(c => (c.GetComponent<Card>().COLOR != COLOR
-        || c.GetComponent<Card>().RANK != RANK) &&
-        (c.GetComponent<Card>().ACTION != Constants.ACTION_CARDS.Wild ||
+        && c.GetComponent<Card>().RANK != RANK) &&
+        (c.GetComponent<Card>().ACTION != Constants.ACTION_CARDS.Wild &&
         !(c.GetComponent<Card>().ACTION == Constants.ACTION_CARDS.PlusFour)));
         return nonDroppableCards;
     }

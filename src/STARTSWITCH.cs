@@ -1,0 +1,7 @@
+/// <summary>
+/// Sound-effect indices into SoundManager.mSFX.
+/// </summary>
+public enum STARTSWITCH
+{
+    PUSH
+}
