@@ -199,7 +199,7 @@ public class Commands {
 
     static readonly string[] COLORS = { "red", "green", "blue", "yellow", "black", "none" };
 
-    static string shown(GameObject go) {
+    public static string shown(GameObject go) {
         var parts = new List<string>();
         Card card = go.GetComponent<Card>();
         if (card != null) {
