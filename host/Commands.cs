@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -30,8 +31,8 @@ public class Commands {
             } else if (w[0] == "wait") {
                 int frames = (int)Math.Round(float.Parse(w[1], System.Globalization.CultureInfo.InvariantCulture) / FRAME);
                 for (int i = 0; i < frames - 1; i++) {
-                    frame();
                     if (mRealTime) { Thread.Sleep((int)(FRAME * 1000)); }
+                    frame(mRealTime);
                 }
             } else if (w[0] == "key") {
                 Engine.pressKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1], true));
@@ -45,13 +46,20 @@ public class Commands {
         } catch (Exception e) {
             msg = "error: " + (e is TargetInvocationException && e.InnerException != null ? e.InnerException : e).Message;
         }
-        frame();
+        frame(mRealTime);
         return (msg != null ? msg + "\n" : "") + screen();
     }
 
-    public static void frame() {
+    static readonly Stopwatch mClock = Stopwatch.StartNew();
+    static double mLastFrame;
+
+    // a frame of FRAME seconds, or in real time as long as the time since the last one, as the engine's
+    public static void frame(bool realTime = false) {
+        double now = mClock.Elapsed.TotalSeconds;
+        float deltaTime = realTime && mLastFrame > 0 ? (float)(now - mLastFrame) : FRAME;
+        mLastFrame = now;
         try {
-            Engine.runFrame(FRAME);
+            Engine.runFrame(deltaTime);
         } catch (Exception e) {
             Console.WriteLine("error in frame: " + e);
         }

@@ -25,7 +25,7 @@ public static class Program {
         reader.Start();
 
         Commands cmds = new Commands();
-        Commands.frame();
+        Commands.frame(true);
         Console.Write(Commands.screen());
         Stopwatch clock = Stopwatch.StartNew();
         long next = 0;
@@ -46,7 +46,7 @@ public static class Program {
             if (sleep > 0) {
                 Thread.Sleep((int)sleep);
             }
-            Commands.frame();
+            Commands.frame(true);
         }
     }
 }

@@ -311,7 +311,7 @@ public class GameScene : MonoBehaviour {
                 player.mIsUNOdisplayed = true;
                 mPhotonMgr.notifyUNOShown(player.mID);
             }
-        } else if (!player.mIsRealPlayer && mPhotonMgr.isMasterClient()) {
+        } else if (!player.isRealNWPlayer() && mPhotonMgr.isMasterClient()) {  // read now: a joiner's property may come after the deal
             Invoke("playComputerTurn", 1.0f);
         }
     }
