@@ -4,14 +4,10 @@ using System;
 using UnityEngine;
 
 namespace GoogleMobileAds.Api {
-public enum AdPosition { Top, Bottom, TopLeft, TopRight, BottomLeft, BottomRight, Center }
+public enum AdPosition { Bottom }
 
 public class AdSize {
-    public static readonly AdSize Banner = new AdSize(320, 50);
-    public static readonly AdSize SmartBanner = new AdSize(-1, -1);
-    public int Width { get; private set; }
-    public int Height { get; private set; }
-    public AdSize(int width, int height) { Width = width; Height = height; }
+    public static readonly AdSize SmartBanner = new AdSize();
 }
 
 public class AdRequest {
@@ -22,28 +18,20 @@ public class AdRequest {
 
 public class AdFailedToLoadEventArgs : EventArgs { public string Message { get; set; } }
 public class Reward : EventArgs {
-    public string Type { get; set; }
     public double Amount { get; set; }
 }
 
 public class BannerView {
-    public event EventHandler<EventArgs> OnAdLoaded;
-    public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
     string mId;
     public BannerView(string adUnitId, AdSize adSize, AdPosition position) { mId = adUnitId; }
     public void LoadAd(AdRequest request) {
         Debug.Log("Ads: banner " + mId + " loaded (blank)");
-        OnAdLoaded?.Invoke(this, EventArgs.Empty);
     }
-    public void Show() { }
-    public void Hide() { }
-    public void Destroy() { }
 }
 
 public class InterstitialAd {
     public event EventHandler<EventArgs> OnAdLoaded;
     public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
-    public event EventHandler<EventArgs> OnAdOpening;
     public event EventHandler<EventArgs> OnAdClosed;
     string mId;
     bool mLoaded;
@@ -58,17 +46,13 @@ public class InterstitialAd {
         if (!mLoaded) return;
         mLoaded = false;
         Debug.Log("Ads: interstitial " + mId + " shown and closed");
-        OnAdOpening?.Invoke(this, EventArgs.Empty);
         OnAdClosed?.Invoke(this, EventArgs.Empty);
     }
-    public void Destroy() { mLoaded = false; }
 }
 
 public class RewardBasedVideoAd {
     public static RewardBasedVideoAd Instance { get; } = new RewardBasedVideoAd();
     public event EventHandler<EventArgs> OnAdLoaded;
-    public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
-    public event EventHandler<EventArgs> OnAdOpening;
     public event EventHandler<Reward> OnAdRewarded;
     public event EventHandler<EventArgs> OnAdClosed;
     bool mLoaded;
@@ -80,13 +64,11 @@ public class RewardBasedVideoAd {
         Debug.Log("Ads: rewarded video " + adUnitId + " loaded (blank)");
         OnAdLoaded?.Invoke(this, EventArgs.Empty);
     }
-    public bool IsLoaded() { return mLoaded; }
     public void Show() {
         if (!mLoaded) return;
         mLoaded = false;
         Debug.Log("Ads: rewarded video " + mId + " shown, rewarded and closed");
-        OnAdOpening?.Invoke(this, EventArgs.Empty);
-        OnAdRewarded?.Invoke(this, new Reward { Type = "coins", Amount = 1 });
+        OnAdRewarded?.Invoke(this, new Reward { Amount = 1 });
         OnAdClosed?.Invoke(this, EventArgs.Empty);
     }
 }
