@@ -254,6 +254,7 @@ public class Commands {
     }
 
     static string colorName(Color c) {
+        if (c.a == 0) { return null; }
         Color32[] all = { Constants.COLOR_RED, Constants.COLOR_GREEN, Constants.COLOR_BLUE, Constants.COLOR_YELLOW };
         int r = (int)Math.Round(c.r * 255), g = (int)Math.Round(c.g * 255), b = (int)Math.Round(c.b * 255);
         for (int i = 0; i < all.Length; i++) {

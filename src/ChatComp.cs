@@ -72,7 +72,7 @@ public class ChatComp : MonoBehaviour {
             if (mSoundMgr != null) { mSoundMgr.playSfx((int)STARTSWITCH.PUSH); }
         }
 
-        mChatArea.text += "\n<align=left>"+escapeRichText(chatText)+"</align>";       
+        mChatArea.text += "\n<align=left>"+chatText+"</align>";       
         this.scroll();
     }
 

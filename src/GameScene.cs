@@ -528,6 +528,7 @@ public class GameScene : MonoBehaviour {
 
     public void showResult(int[] playerIds) {
         stopTimers();
+        mPhotonMgr.mIsPlayAgainSentToAll = false;
         List<Player> standings = new List<Player>();
         for (int i = 0; i < playerIds.Length; i++) {
             standings.Add(mPlayers.Find(p => p.mID == playerIds[i]));
@@ -560,7 +561,7 @@ public class GameScene : MonoBehaviour {
         mPhotonMgr.mDealAck = 0;
         mPhotonMgr.mTurnOverAck = 0;
         mPhotonMgr.mNewCardAck = 0;
-        mPhotonMgr.mIsPlayAgainSentToAll = false;
+        mIsProfileSent = false;
         StartCoroutine(mDeck.createCards());
     }
 

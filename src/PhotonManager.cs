@@ -693,7 +693,7 @@ public class PhotonManager : Photon.MonoBehaviour {
             mNewCardAck++;
             if (PhotonNetwork.isMasterClient) {
                 Debug.Log("ACK " + mNewCardAck + numOfFakePlayers + " == " + mNumOfActivePlayers);
-                if (mNewCardAck + numOfFakePlayers == mNumOfActivePlayers) {
+                if (mNewCardAck + numOfFakePlayers >= mNumOfActivePlayers) {
                     setTurn(0);
                 }
             }
@@ -761,7 +761,7 @@ public class PhotonManager : Photon.MonoBehaviour {
     }
 
     void invokeTurnOver() {
-        if (mTurnOverAck + numOfFakePlayers == mNumOfActivePlayers) {
+        if (mTurnOverAck + numOfFakePlayers >= mNumOfActivePlayers) {
             setTurn(lastAct);
         }
     }

@@ -133,8 +133,29 @@ public class OnlineTests : IDisposable {
         startMatch("type Chat/panel/input hi <b>Ann</b>", "Chat/panel/send onChatSubmit");
         ChatComp chat = mGame.mChatComp;
         Assert.True(runUntil(() => chat.mChatArea.text.Contains("Ann"), 20));
-        Assert.Contains("hi <\u200Bb>Ann<\u200B/b>", chat.mChatArea.text);
+        Assert.Contains("\n<align=left><#f1ff6f><b><noparse>" + mGame.mPlayers[1].mName + "</noparse></b>: <noparse>hi <b>Ann</b></noparse></color></align>", chat.mChatArea.text);
         Assert.True(chat.mTicker.activeSelf);
         Assert.Equal("1", chat.mTicker.transform.Find("count").GetComponent<Text>().text);
     }
+
+    [Fact]
+    public void twoContinueRequestsInOneResultRoundDealOnce() {
+        startMatch();
+        Assert.True(runUntil(() => mGame.mCurPlayerIndex == 0, 10));
+        List<GameObject> hand = mGame.mPlayers[0].mCards;
+        hand.GetRange(1, hand.Count - 1).ForEach(c => UnityEngine.Object.Destroy(c));
+        hand.RemoveRange(1, hand.Count - 1);
+        hand[0].GetComponent<Card>().COLOR = mGame.DROPPED_CARD_COLOR;
+        mGame.setTurn();
+        hand[0].GetComponent<Card>().onTap();
+        Assert.True(mGame.mResultScreen.gameObject.activeSelf);
+        runUntil(() => false, 0.2f);
+        mGame.onContinue();
+        mGame.onContinue();
+        Assert.True(runUntil(() => mGame.mCurPlayerIndex == 0 && mGame.mPlayers[1].mCards.Count > 0, 20));
+        runUntil(() => false, 1);
+        Assert.Equal(39, mGame.mDeck.mCardRoot.transform.childCount);
+        Assert.All(mGame.mPlayers, p => Assert.Equal(7, p.mCards.Count));
+    }
 }
+
