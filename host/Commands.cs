@@ -260,6 +260,6 @@ public class Commands {
         for (int i = 0; i < all.Length; i++) {
             if (all[i].r == r && all[i].g == g && all[i].b == b) { return COLORS[i]; }
         }
-        return r == 0 && g == 0 && b == 0 && c.a > 0 ? "black" : null;
+        return r == 0 && g == 0 && b == 0 ? "black" : null;
     }
 }

@@ -47,7 +47,6 @@ public class GameScene : MonoBehaviour {
     private List<GameObject> mDrawCards = new List<GameObject>();
     private List<GameObject> mDroppedCards = new List<GameObject>();
     private bool mIsMatchStarted = false;
-    private bool mIsProfileSent = false;
     private bool mIsOwnDrop = false;
     private bool mIsDeviceDrop = false;
     private int RELOAD_LIMIT = 10;
@@ -151,10 +150,7 @@ public class GameScene : MonoBehaviour {
             if (mFacebookMgr != null) {
                 StartCoroutine(mFacebookMgr.loadUserProfilePic(pic, player.mProfileTexture, url, player));
             }
-            if (!mIsProfileSent) {
-                mIsProfileSent = true;
-                mPhotonMgr.broadcastProfile(player.mID, PreferenceManager.profileID, player.mName, url);
-            }
+            mPhotonMgr.broadcastProfile(player.mID, PreferenceManager.profileID, player.mName, url);
         } else {
             setAvatar(player, player.mSeatID + 1);
         }
@@ -561,7 +557,6 @@ public class GameScene : MonoBehaviour {
         mPhotonMgr.mDealAck = 0;
         mPhotonMgr.mTurnOverAck = 0;
         mPhotonMgr.mNewCardAck = 0;
-        mIsProfileSent = false;
         StartCoroutine(mDeck.createCards());
     }
 
