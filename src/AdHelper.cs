@@ -91,6 +91,9 @@ public class AdHelper : MonoBehaviour {
             string adUnitId = "unexpected_platform";
         #endif
 
+        if (interstitial != null) {
+            interstitial.Destroy();
+        }
         // Initialize an InterstitialAd.
         interstitial = new InterstitialAd(adUnitId);
         // Called when an ad request has successfully loaded.
@@ -134,7 +137,11 @@ public class AdHelper : MonoBehaviour {
 
     private void loadRewardedAds() {
         if (rewardAds != null) {
-            string id = ADMOB_ANDROID_REWARD_ID;
+            #if UNITY_IOS
+                string id = ADMOB_IOS_REWARD_ID;
+            #else
+                string id = ADMOB_ANDROID_REWARD_ID;
+            #endif
             rewardAds.LoadAd(this.createAdRequest(), id);
         }
     }
@@ -142,6 +149,7 @@ public class AdHelper : MonoBehaviour {
     public void ShowRewardAds() {
         if (rewardAds != null) {
             mIsCallbackSent = false;
+            mIsRewardAdReady = false;
             rewardAds.Show();
         }
     }

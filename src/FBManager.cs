@@ -61,11 +61,11 @@ public class FBManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Init completion is reported as login success whether or not a user is actually logged in.
+    /// Init completion is reported as login success only when a user is already logged in.
     /// </summary>
     private void OnInitComplete()
     {
-        if (onFBLoginSuccess != null)
+        if (FB.IsLoggedIn && onFBLoginSuccess != null)
         {
             onFBLoginSuccess();
         }
@@ -175,6 +175,7 @@ public class FBManager : MonoBehaviour
             {
                 player.mProfileTexture = www.texture;
             }
+            www.Dispose();
         }
         else {
             GameObject picUI = profileUI.transform.Find("fb").gameObject;
@@ -199,6 +200,7 @@ public class FBManager : MonoBehaviour
             WWW www = new WWW(url);
             yield return www;
             profileUI.GetComponent<RawImage>().texture = www.texture;
+            www.Dispose();
 
         }
         else {

@@ -279,7 +279,7 @@ public class PhotonManager : Photon.MonoBehaviour {
 
     public void connectToOrCreateRoom() {
         Debug.Log("connectToOrCreateRoom");
-        string roomName = "CBRoom" + Time.deltaTime;
+        string roomName = "CBRoom" + System.Guid.NewGuid();
         RoomOptions options = new RoomOptions() {
             cleanupCacheOnLeave = true
         };

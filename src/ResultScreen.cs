@@ -88,7 +88,7 @@ public class ResultScreen : MonoBehaviour
 						mWinnerImage.gameObject.SetActive (true);
 						mWinnerImage.texture = p1.mProfileTexture;
 						mWinnerFBImage.gameObject.SetActive (false);
-						mWinnerFBImageBorder.SetActive (true);
+						mWinnerFBImageBorder.SetActive (false);
 					}
 
 

@@ -427,8 +427,8 @@ public class TitleScene : MonoBehaviour
 
         string txt = text.text;
         // Room codes are exactly 5 characters, and the last one is the player count. For example,
-        // "K7QX2" loads the two-player scene. A non-digit last character throws in int.Parse.
-        if (string.IsNullOrEmpty(txt) || txt.Length != 5)
+        // "K7QX2" loads the two-player scene. A code whose last character is no digit is refused.
+        if (string.IsNullOrEmpty(txt) || txt.Length != 5 || txt[4] < '0' || txt[4] > '9')
         {
             return;
         }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -112,6 +113,21 @@ public class OnlineTests : IDisposable {
         Assert.Equal(otherHand, shownThere);
         Assert.Contains("seat1/hand/Card(Clone)#0 back x7", screen);
         Assert.Matches(@"discard/Card\(Clone\) " + Regex.Escape(discard) + @"\r?\n", screen);
+    }
+
+    [Fact]
+    public void aRoomCreatedAtTheFrameTimeOfAnothersStillOpens() {
+        // another player waits in a 3-player room it created in a frame as long as ours
+        TcpClient other = new TcpClient("localhost", mServer.port);
+        StreamWriter writer = new StreamWriter(other.GetStream()) { AutoFlush = true };
+        writer.WriteLine("{\"op\":\"hello\",\"ver\":\"v2.3\"}");
+        writer.WriteLine("{\"op\":\"create\",\"room\":\"CBRoom" + (1f / 30) + "\",\"max\":3,\"props\":{\"UNO\":3}}");
+        Assert.Contains("\"joined\"", new StreamReader(other.GetStream()).ReadLine());
+        TitleScene title = UnityEngine.Object.FindObjectsOfType<TitleScene>()[0];
+        title.mSelectPlayerToggles[0].isOn = true;
+        title.onNumOfPlayerSelcted();
+        Assert.True(runUntil(() => PhotonNetwork.inRoom, 10));
+        other.Close();
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -107,6 +108,20 @@ public class TitleTests : IDisposable {
         run(TITLE + "facebook onFBBtnTap");
         Assert.True(shows(TITLE + "profileName \"Guest\""));
         Assert.True(shows(TITLE + "profilePic avatars/" + PreferenceManager.profileID));
+    }
+
+    [Fact]
+    public void aSignedOutLaunchKeepsTheProfileChosenByHand() {
+        run(PROFILE + "avatars/avatar5 onProfilePictureSelected", "type " + PROFILE + "name Alice", PROFILE + "continue onContinue");
+        ProcessStartInfo info = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Host.dll"));
+        info.RedirectStandardInput = true;
+        info.RedirectStandardOutput = true;
+        Process launch = Process.Start(info);
+        launch.StandardInput.WriteLine("quit");
+        launch.StandardOutput.ReadToEnd();
+        restart();
+        Assert.True(PreferenceManager.isProfilePicChanged);
+        Assert.True(PreferenceManager.isProfileNameChanged);
     }
 
     [Fact]

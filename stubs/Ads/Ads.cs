@@ -42,6 +42,7 @@ public class InterstitialAd {
         OnAdLoaded?.Invoke(this, EventArgs.Empty);
     }
     public bool IsLoaded() { return mLoaded; }
+    public void Destroy() { mLoaded = false; }
     public void Show() {
         if (!mLoaded) return;
         mLoaded = false;

@@ -82,7 +82,7 @@ public class AudioListener : Behaviour {
 }
 
 // Fetches nothing: done at once, its texture a blank one named after the URL.
-public class WWW {
+public class WWW : IDisposable {
     public WWW(string url) {
         this.url = url;
         texture = new Texture2D { mName = url };
@@ -91,6 +91,7 @@ public class WWW {
     public Texture2D texture { get; }
     public bool isDone { get { return true; } }
     public string error { get { return null; } }
+    public void Dispose() { }
 }
 
 // Kept in the file PLAYERPREFS_FILE names (default ~/.local/share/cardgame/playerprefs.txt): read lazily, written on Save.
