@@ -174,4 +174,3 @@ public class OnlineTests : IDisposable {
         Assert.All(mGame.mPlayers, p => Assert.Equal(7, p.mCards.Count));
     }
 }
-
