@@ -37,7 +37,7 @@ public class TitleScene : MonoBehaviour
         SoundToggle.onToggleBg += onBgSoundStateChanged;
         FBManager.onFBLoginSuccess += onFBLoginSuccess;
         FBManager.onFBLoginFailure += onFBLoginFailure;
-        FBManager.onFBLogoutSuccess += onFBLogoutSuccess1;
+        FBManager.onFBLogoutSuccess += onFBLogoutSuccess;
         FBManager.onFBNameRecvd += onPlayerFBNameRecvd;
     }
     
@@ -46,7 +46,7 @@ public class TitleScene : MonoBehaviour
         SoundToggle.onToggleBg -= onBgSoundStateChanged;
         FBManager.onFBLoginSuccess -= onFBLoginSuccess;
         FBManager.onFBLoginFailure -= onFBLoginFailure;
-        FBManager.onFBLogoutSuccess -= onFBLogoutSuccess1;
+        FBManager.onFBLogoutSuccess -= onFBLogoutSuccess;
         FBManager.onFBNameRecvd -= onPlayerFBNameRecvd;
     }
 
@@ -321,7 +321,7 @@ public class TitleScene : MonoBehaviour
 
 	}
 
-    public void onFBLogoutSuccess1()
+    public void onFBLogoutSuccess()
     {
         onFBLogout(PreferenceManager.profileID);
     }
