@@ -172,8 +172,7 @@ public class Deck : MonoBehaviour{
         List<GameObject> cc = new List<GameObject>();
         while (mCards.Count > 0)
         {
-            float size = mCards.Count;
-            int index = UnityEngine.Random.Range(0, (int)size);
+            int index = UnityEngine.Random.Range(0, mCards.Count);
             cc.Add(mCards[index]);
             mCards.RemoveAt(index);
         }

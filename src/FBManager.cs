@@ -213,7 +213,7 @@ public class FBManager : MonoBehaviour
         
             // Needs a current access token; it is read without a null check, so call this only
             // after login.
-            Facebook.Unity.FB.API(("?fields=first_name" + (("&id=" + AccessToken.CurrentAccessToken.UserId))), Facebook.Unity.HttpMethod.GET,
+            FB.API("?fields=first_name&id=" + AccessToken.CurrentAccessToken.UserId, HttpMethod.GET,
                                   this.onFBUserNameRecvd, null);
         
     }

@@ -380,7 +380,6 @@ public class PhotonManager : Photon.MonoBehaviour {
             isMaster = PhotonNetwork.isMasterClient;
             numOfPlayers = PhotonNetwork.playerList.Length;
         }
-        PhotonPlayer[] players = new PhotonPlayer[MIN_PLAYERS];
         if (isConnected && isMaster) {
             PhotonNetwork.room.IsOpen = false;
             PhotonNetwork.room.IsVisible = false;
@@ -407,7 +406,6 @@ public class PhotonManager : Photon.MonoBehaviour {
 
     private void createGameWithDummyPlayers() {
         PhotonPlayer[] players = new PhotonPlayer[MIN_PLAYERS];
-        int creatingCount = MIN_PLAYERS - 1;
             createDummyPlayers(0, players);
         mGameComp.updateJoinedPlayers(players);
         mNumOfActivePlayers = players.Length;
@@ -750,7 +748,6 @@ public class PhotonManager : Photon.MonoBehaviour {
         if (PhotonNetwork.connected) {
             mTurnOverAck++;
             if (PhotonNetwork.isMasterClient) {
-                Player player = mGameComp.mPlayers.Find(p => p.mID == playerID);
                 lastAct = lastAction;
                 Debug.Log("" + mTurnOverAck + numOfFakePlayers + " == " + mNumOfActivePlayers);
                 Invoke("invokeTurnOver", 0.5f);

@@ -282,11 +282,10 @@ public class PreferenceManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Returns an empty string when unset; lastLogin is not used.
+	/// Returns an empty string when unset.
 	/// </summary>
 	public static string playerTicketSession {
 		get { 
-			DateTime lastLogin = DateTime.Now;
 			string session = PlayerPrefs.GetString ("playerTicketSession");
 			return session; 
 		}

@@ -190,7 +190,7 @@ public class ResultScreen : MonoBehaviour
 		m3rddPlace.transform.position = initPos [2];
 		m4thPlace.transform.position = initPos [3];
 
-		mWinner.transform.transform.localScale = new Vector3 (0, 0, 0);
+		mWinner.transform.localScale = new Vector3 (0, 0, 0);
 
 		for (int i = 0; i < mGlows.Count; i++) {
 			mGlows [i].SetActive (false);
@@ -202,7 +202,7 @@ public class ResultScreen : MonoBehaviour
 
 	void showAnimations ()
 	{
-		mWinner.transform.transform.DOScale (new Vector3 (1, 1, 1), 0.4f).OnComplete (onWinnerShown);
+		mWinner.transform.DOScale (new Vector3 (1, 1, 1), 0.4f).OnComplete (onWinnerShown);
 	}
 
 	void onWinnerShown ()

@@ -64,7 +64,7 @@ public class Timer : MonoBehaviour {
             // Time spent in the background is subtracted, so the countdown keeps pace with real
             // time across a pause.
             var diff = Math.Abs(timeAfterPause - timeBeforePause);
-            onlineTimer -= (float) diff;
+            onlineTimer -= diff;
         }
     }
 
