@@ -475,7 +475,7 @@ public class PhotonManager : Photon.MonoBehaviour {
                 StartCoroutine(executeNextTurn(curPlayer, skipNext));
             } else {
                     Debug.Log("SKIP NEXT: " + skipNext);
-                    Player nextPlayer = curPlayer; ;  // gets the next active player // get current player again 
+                    Player nextPlayer = curPlayer;  // gets the next active player // get current player again 
                     nextPlayer = mGameComp.getNextPlayer(nextPlayer.mID, skipNext);  // incase of dummy fake players
                     if (PhotonNetwork.connected) {
                         photonView.RPC("setNextPlayerTurn", PhotonTargets.All, nextPlayer.mPhotonPlayer.ID);

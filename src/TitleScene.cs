@@ -387,7 +387,7 @@ public class TitleScene : MonoBehaviour
 		dlg.transform.DOScale (new Vector3 (0, 0, 0), 0.3f).OnComplete (() => 
 		{
 			mPrivateRoomDlg.SetActive (false);
-		});;
+		});
 	}
 
 	public void onCreatePrivateRoom()
@@ -416,7 +416,7 @@ public class TitleScene : MonoBehaviour
 		{
 			mPrivateRoomJoinDlg.SetActive (false);
 			mIsShowingDlg = false;
-		});;
+		});
 	}
 
 	public void onJoinPrivateRoom(Text text)
@@ -456,7 +456,7 @@ public class TitleScene : MonoBehaviour
 	public void hideQuitDlg()
     {
 		GameObject dlg = mQuitDlg.transform.Find ("dlg").gameObject;
-		dlg.transform.DOScale (new Vector3 (0, 0, 0), 0.3f).OnComplete (onQuitDlgHideComplete);;
+		dlg.transform.DOScale (new Vector3 (0, 0, 0), 0.3f).OnComplete (onQuitDlgHideComplete);
 	}
 
 	void onQuitDlgHideComplete()
